@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net.Http;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
@@ -19,6 +21,26 @@ namespace AutoOrder.Views
         {
             InitializeComponent();
             LoadSerial();
+        }
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool GetVolumeInformation(string rootPathName, StringBuilder volumeNameBuffer, int volumeNameSize,
+            out uint volumeSerialNumber, out uint maximumComponentLength, out uint fileSystemFlags,
+            StringBuilder fileSystemNameBuffer, int fileSystemNameSize);
+
+        private void LoadSerial()
+        {
+            // Σειριακός αριθμός του δίσκου συστήματος· αν δεν διαβαστεί, μένουν κενά
+            try
+            {
+                string root = Path.GetPathRoot(Environment.SystemDirectory);
+                if (GetVolumeInformation(root, null, 0, out uint serial, out _, out _, null, 0))
+                {
+                    _serialNumber = serial.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    _serialForDisplay = ((int)serial).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                }
+            }
+            catch { }
         }
 
         public void Initialize()
