@@ -161,6 +161,12 @@ namespace AutoOrder.Views
             settingsWindow.ShowDialog();
         }
 
+        private void BtnAbout_Click(object sender, RoutedEventArgs e)
+        {
+            var aboutWindow = new AboutWindow { Owner = this };
+            aboutWindow.ShowDialog();
+        }
+
         private void BtnExport_Click(object sender, RoutedEventArgs e)
         {
             if (_quoteItems.Count == 0)
