@@ -42,8 +42,9 @@ namespace AutoOrder.Helpers
                 if (result == MessageBoxResult.No)
                     return false;
 
-                await DownloadUpdateAsync(client);
-                return true;
+                // Η λήψη του .exe θέλει περισσότερο χρόνο από τον έλεγχο της έκδοσης
+                using var downloadClient = new HttpClient { Timeout = TimeSpan.FromMinutes(10) };
+                return await DownloadUpdateAsync(downloadClient);
             }
             catch
             {
@@ -52,7 +53,7 @@ namespace AutoOrder.Helpers
             }
         }
 
-        private async Task DownloadUpdateAsync(HttpClient client)
+        private async Task<bool> DownloadUpdateAsync(HttpClient client)
         {
             try
             {
@@ -105,6 +106,7 @@ del ""%~f0""
                 );
 
                 Application.Current.Shutdown();
+                return true;
             }
             catch (Exception ex)
             {
@@ -114,6 +116,7 @@ del ""%~f0""
                     MessageBoxButton.OK,
                     MessageBoxImage.Error
                 );
+                return false;
             }
         }
     }

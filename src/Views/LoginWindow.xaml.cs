@@ -33,6 +33,7 @@ namespace AutoOrder.Views
 
         private async void AutoConnect()
         {
+            BtnConnect.IsEnabled = false;
             var service = new AutoOrderService(
                 Settings.Default.Domain,
                 Settings.Default.ConsumerKey,
@@ -50,6 +51,7 @@ namespace AutoOrder.Views
             {
                 TxtStatus.Text = "⚠️ Αυτόματη σύνδεση απέτυχε. Εισάγετε τα στοιχεία χειροκίνητα.";
                 TxtStatus.Foreground = Brushes.OrangeRed;
+                BtnConnect.IsEnabled = true;
             }
         }
 
