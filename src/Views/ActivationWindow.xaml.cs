@@ -264,10 +264,10 @@ namespace AutoOrder.Views
             this.Close();
         }
 
-        private void ShowStatus(string message, System.Windows.Media.Color color)
+        private void ShowStatus(string message, Color color)
         {
             TxtStatus.Text = message;
-            TxtStatus.Foreground = new System.Windows.Media.SolidColorBrush(color);
+            TxtStatus.Foreground = new SolidColorBrush(color);
         }
 
         private string Encrypt(string text)

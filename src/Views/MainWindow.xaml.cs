@@ -136,7 +136,7 @@ namespace AutoOrder.Views
             // 1. Αφαίρεση όλων των tags HTML (<...>)
             string text = Regex.Replace(html, "<.*?>", " ");
 
-            // 2. Αποκωδικοποίηση οντοτήτων HTML (&nbsp; ,, &euro; κτλ.)
+            // 2. Αποκωδικοποίηση οντοτήτων HTML (&nbsp;, &euro; κτλ.)
             text = WebUtility.HtmlDecode(text);
 
             // 3. ΑΝΤΙΚΑΤΑΣΤΑΣΕΙΣ (Για να κλείσουν οι "σελίδες" στο τέλος των γραμμών)
